@@ -1,0 +1,34 @@
+using System;
+using FreshMvvm;
+using NodaTime;
+using SylaFen.Services;
+using SylaFen.Models;
+using SylaFen.Abstractions;
+using Android.OS;
+
+namespace SylaFen.Android.Services
+{
+    public class AndroidDateTimeService : IDateTimeService
+    {
+        public DateTime GetLocalTimeNow()
+        {
+            var time = DateTime.Now;
+            var time2 = new DateTime(time.Year,time.Month,time.Day,time.Hour,time.Minute,0,DateTimeKind.Local);
+            var universaltime = time2.ToUniversalTime();
+            var sdkInt = Build.VERSION.SdkInt;
+            if ((int)sdkInt > 33)
+            {
+                universaltime =  NodaTime.SystemClock.Instance.GetCurrentInstant().ToDateTimeUtc();
+            }
+
+            var order = FreshIOC.Container.Resolve<IStorageService>().OrderData;
+            if (order?.CurrentMerchantLocation?.LocationData == null)
+                return time;
+
+            var offset = ((double)order.CurrentMerchantLocation.LocationData.TimeZoneOffset / 60);
+
+            var timeWithOffsetHours = universaltime.AddHours(offset);
+            return timeWithOffsetHours;
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using Android.App;
+using Android.Content;
+using Android.OS;
+
+namespace Xamarin.CommunityToolkit.Initializer
+{
+    internal sealed class XCTInitCaller
+    {
+        public void CallInit()
+        {
+            Xamarin.CommunityToolkit.Helpers.XCT.Init();
+        }
+    }
+}
