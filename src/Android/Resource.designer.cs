@@ -9,5 +9,68 @@ namespace SylaFen.Android
 		{
 			global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 		}
+
+		public partial class Style {
+			static Style() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+
+			private Style() {
+			}
+		}
+
+		public partial class Drawable {
+
+			// aapt resource value: 0x7F080000
+			public const int nighthglogo5 = 2131230720;
+
+			// aapt resource value: 0x7F080001
+			public const int nightlogo5 = 2131230721;
+
+			static Drawable() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+
+			private Drawable() {
+			}
+		}
+
+		public partial class Styleable {
+
+			private Styleable() {
+			}
+		}
+
+		public partial class Xml {
+
+			// aapt resource value: 0x7F120000
+			public const int image_share_filepaths = 2131886080;
+
+			// aapt resource value: 0x7F120001
+			public const int standalone_badge = 2131886081;
+
+			// aapt resource value: 0x7F120002
+			public const int standalone_badge_gravity_bottom_end = 2131886082;
+
+			// aapt resource value: 0x7F120003
+			public const int standalone_badge_gravity_bottom_start = 2131886083;
+
+			// aapt resource value: 0x7F120004
+			public const int standalone_badge_gravity_top_start = 2131886084;
+
+			// aapt resource value: 0x7F120005
+			public const int standalone_badge_offset = 2131886085;
+
+			// aapt resource value: 0x7F120006
+			public const int xamarin_essentials_fileprovider_file_paths = 2131886086;
+
+			static Xml() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+
+			private Xml() {
+			}
+		}
 	}
 }
+#pragma warning restore 1591

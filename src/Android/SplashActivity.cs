@@ -16,7 +16,7 @@ namespace SylaFen.Android
 
         void SimulateStartup()
         {
-            this.StartActivity(new Intent(Application.Context, typeof(SylaFent.MainActivity)));
+            this.StartActivity(new Intent(Application.Context, typeof(MainActivity)));
         }
 
         protected override void OnResume()

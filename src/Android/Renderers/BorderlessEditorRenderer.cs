@@ -5,6 +5,7 @@ using Android.Widget;
 using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms;
 
+[assembly: ExportRenderer(typeof(Editor), typeof(SylaFen.Android.Renderers.BorderlessEditorRenderer))]
 namespace SylaFen.Android.Renderers
 {
     class BorderlessEditorRenderer : EditorRenderer

@@ -6,6 +6,7 @@ using Xamarin.Forms;
 
 
 
+[assembly: ExportRenderer(typeof(Entry), typeof(SylaFen.Android.Renderers.BorderlessEntryRenderer))]
 namespace SylaFen.Android.Renderers
 {
     class BorderlessEntryRenderer : EntryRenderer

@@ -112,7 +112,7 @@ namespace SylaFen.Android.Renderers
         public void OnPageFinished()
         {
             InjectJs(JavaScriptFunction);
-            Element?.OnLoadFinished(this, EventArgs.Empty);
+            Element?.OnLoadFinished(this, System.EventArgs.Empty);
         }
 
         private void HandleNavigationInjection(UrlWebViewSource source)
@@ -142,7 +142,7 @@ namespace SylaFen.Android.Renderers
             return base.DispatchTouchEvent(e);
         }
 
-        void bp(object sender, EventArgs args)
+        void bp(object sender, System.EventArgs args)
         {
             Control?.Reload();
         }

@@ -5,6 +5,7 @@ using Android.Content;
 using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms;
 
+[assembly: ExportRenderer(typeof(Label), typeof(NormalLabelRenderer))]
 namespace SylaFen.Android.Renderers
 {
     public class NormalLabelRenderer : LabelRenderer

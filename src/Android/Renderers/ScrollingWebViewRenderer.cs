@@ -3,6 +3,7 @@ using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms;
 
 
+[assembly: ExportRenderer(typeof(WebView), typeof(SylaFen.Android.Renderers.ScrollingWebViewRenderer))]
 namespace SylaFen.Android.Renderers
 {
     class ScrollingWebViewRenderer : WebViewRenderer

@@ -1,0 +1,7 @@
+namespace SylaFen.Android.EventArgs
+{
+    public class EventArgsBiometricAuthentication : System.EventArgs
+    {
+        public bool Success { get; set; }
+    }
+}
