@@ -73,6 +73,7 @@ namespace Android
         /// <summary>Schemes (tel, smsto, market, https) and actions that an installed app handles.</summary>
         public static HashSet<string> Handlers { get; } = new HashSet<string> { "tel", "smsto", "market", "https", Intent.ActionChooser };
         public static List<Intent> Opened { get; } = new List<Intent>();
+        /// <summary>Activities in the order their OnCreate finished.</summary>
         public static List<Activity> Started { get; } = new List<Activity>();
         public static List<string> Toasts { get; } = new List<string>();
         public static List<AlertDialog> Dialogs { get; } = new List<AlertDialog>();
@@ -128,9 +129,9 @@ namespace Android
             activity.Intent = intent;
             activity.Caller = from as Activity;
             activity.RequestCode = requestCode;
+            activity.OnCreate(null);
             lock (Started)
                 Started.Add(activity);
-            activity.OnCreate(null);
             activity.OnResume();
         }
     }

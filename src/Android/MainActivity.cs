@@ -16,7 +16,7 @@ using Xamarin.Forms;
 
 namespace SylaFen.Android
 {
-    [Activity(Label = "TalriDex", Theme = "@style/MainTheme", Icon = "@mipmap/ic_launcher", MainLauncher = false, ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation)]
+    [Activity(Label = "TalriDex", Theme = "@style/MainTheme", Icon = "@mipmap/ic_launcher", ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation)]
     public class MainActivity : global::Xamarin.Forms.Platform.Android.FormsAppCompatActivity
     {
         protected override void OnCreate(Bundle savedInstanceState)
