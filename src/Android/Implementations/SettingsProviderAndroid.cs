@@ -323,7 +323,7 @@ namespace SylaFen.Android.Implementations
                         {
                             // Rewriting in the string format means the migration runs only once
                             // per key.
-                            AddOrUpdateValue(key, value, encrypted: false);
+                            AddOrUpdateValue(key, (decimal)value, encrypted: false);
                         }
 
                         break;
@@ -384,7 +384,7 @@ namespace SylaFen.Android.Implementations
 
                         if (didUpgrade)
                         {
-                            AddOrUpdateValue(key, value, encrypted: false);
+                            AddOrUpdateValue(key, (double?)value, encrypted: false);
                         }
                         break;
                     case TypeCode.Int32:
