@@ -128,9 +128,10 @@ namespace Android
             activity.Intent = intent;
             activity.Caller = from as Activity;
             activity.RequestCode = requestCode;
+            activity.OnCreate(null);
+            // Listed once created, so whoever waits for it (tests/App.cs) sees what OnCreate set up.
             lock (Started)
                 Started.Add(activity);
-            activity.OnCreate(null);
             activity.OnResume();
         }
     }
@@ -738,6 +739,9 @@ namespace Xamarin.Android.Net
 
 namespace Android.Graphics
 {
+    using System.Buffers.Binary;
+    using System.IO.Compression;
+
     public struct Color
     {
         readonly int _argb;
@@ -776,11 +780,77 @@ namespace Android.Graphics
         /// <summary>ARGB, row by row.</summary>
         internal int[] Pixels { get; }
 
-        public static Bitmap CreateScaledBitmap(Bitmap src, int dstWidth, int dstHeight, bool filter) => throw new NotImplementedException();
+        /// <summary>Nearest neighbour, filter or not.</summary>
+        public static Bitmap CreateScaledBitmap(Bitmap src, int dstWidth, int dstHeight, bool filter)
+        {
+            var pixels = new int[dstWidth * dstHeight];
+            for (int i = 0; i < pixels.Length; i++)
+                pixels[i] = src.Pixels[(int)((long)(i / dstWidth) * src.Height / dstHeight) * src.Width + (int)((long)(i % dstWidth) * src.Width / dstWidth)];
 
-        public static Bitmap CreateBitmap(Bitmap source, int x, int y, int width, int height, Matrix m, bool filter) => throw new NotImplementedException();
+            return new Bitmap(dstWidth, dstHeight, pixels);
+        }
 
-        public bool Compress(CompressFormat format, int quality, Stream stream) => throw new NotImplementedException();
+        /// <summary>The region turned by the matrix's degrees (clockwise, y down) about its centre, inside the
+        /// rotated bounds; each destination pixel is mapped back (nearest neighbour), outside is transparent.</summary>
+        public static Bitmap CreateBitmap(Bitmap source, int x, int y, int width, int height, Matrix m, bool filter)
+        {
+            double a = m.Degrees * Math.PI / 180, cos = Math.Cos(a), sin = Math.Sin(a);
+            int w = (int)Math.Round(Math.Abs(width * cos) + Math.Abs(height * sin)), h = (int)Math.Round(Math.Abs(width * sin) + Math.Abs(height * cos));
+            var pixels = new int[w * h];
+            for (int dy = 0; dy < h; dy++)
+                for (int dx = 0; dx < w; dx++)
+                {
+                    double cx = dx + 0.5 - w / 2.0, cy = dy + 0.5 - h / 2.0;
+                    int sx = (int)Math.Floor(cx * cos + cy * sin + width / 2.0), sy = (int)Math.Floor(cy * cos - cx * sin + height / 2.0);
+                    if (sx >= 0 && sx < width && sy >= 0 && sy < height)
+                        pixels[dy * w + dx] = source.Pixels[(y + sy) * source.Width + x + sx];
+                }
+
+            return new Bitmap(w, h, pixels);
+        }
+
+        /// <summary>An 8-bit RGBA PNG, filter type 0 on every row.</summary>
+        public bool Compress(CompressFormat format, int quality, Stream stream)
+        {
+            var idat = new MemoryStream();
+            using (var z = new ZLibStream(idat, CompressionLevel.Optimal, true))
+                for (int i = 0; i < Pixels.Length; i++)
+                {
+                    if (i % Width == 0)
+                        z.WriteByte(0);
+                    int p = Pixels[i];
+                    z.Write(new[] { (byte)(p >> 16), (byte)(p >> 8), (byte)p, (byte)(p >> 24) });
+                }
+
+            var ihdr = new byte[13];
+            BinaryPrimitives.WriteInt32BigEndian(ihdr, Width);
+            BinaryPrimitives.WriteInt32BigEndian(ihdr.AsSpan(4), Height);
+            ihdr[8] = 8;
+            ihdr[9] = 6;
+            stream.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
+            WriteChunk(stream, "IHDR", ihdr);
+            WriteChunk(stream, "IDAT", idat.ToArray());
+            WriteChunk(stream, "IEND", Array.Empty<byte>());
+            return true;
+        }
+
+        static void WriteChunk(Stream stream, string type, byte[] data)
+        {
+            var chunk = new byte[data.Length + 12];
+            BinaryPrimitives.WriteInt32BigEndian(chunk, data.Length);
+            System.Text.Encoding.ASCII.GetBytes(type, 0, 4, chunk, 4);
+            data.CopyTo(chunk, 8);
+            uint crc = 0xFFFFFFFF;
+            for (int i = 4; i < chunk.Length - 4; i++)
+            {
+                crc ^= chunk[i];
+                for (int k = 0; k < 8; k++)
+                    crc = (crc >> 1) ^ (0xEDB88320 & (0 - (crc & 1)));
+            }
+
+            BinaryPrimitives.WriteUInt32BigEndian(chunk.AsSpan(chunk.Length - 4), ~crc);
+            stream.Write(chunk);
+        }
 
         public sealed class CompressFormat : Java.Lang.Object
         {
