@@ -469,6 +469,8 @@ namespace Android.Gms.Maps
         public MapView(Context context) : base(context)
         {
         }
+
+        public GoogleMap Map { get; } = new GoogleMap();
     }
 
     public class GoogleMap : Java.Lang.Object

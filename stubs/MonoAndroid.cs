@@ -103,6 +103,8 @@ namespace Android
             T activity;
             while ((activity = Snapshot().OfType<T>().FirstOrDefault()) == null && DateTime.UtcNow < end)
                 Thread.Sleep(20);
+            if (activity != null)
+                lock (activity) { } // its start has run
 
             return activity;
         }
@@ -128,10 +130,13 @@ namespace Android
             activity.Intent = intent;
             activity.Caller = from as Activity;
             activity.RequestCode = requestCode;
-            lock (Started)
-                Started.Add(activity);
-            activity.OnCreate(null);
-            activity.OnResume();
+            lock (activity)
+            {
+                lock (Started)
+                    Started.Add(activity);
+                activity.OnCreate(null);
+                activity.OnResume();
+            }
         }
     }
 

@@ -37,7 +37,7 @@ namespace Xamarin.Forms.Maps.Android
             if (e.NewElement == null || Control != null)
                 return;
             SetNativeControl(new MapView(Context));
-            OnMapReady(new GoogleMap());
+            OnMapReady(Control.Map);
         }
 
         /// <summary>Draws each of the element's pins as a marker.</summary>

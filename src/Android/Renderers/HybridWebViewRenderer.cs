@@ -55,10 +55,7 @@ namespace SylaFen.Android.Renderers
 
             if(e.OldElement != null)
             {
-                if(Element != null)
-                {
-                    Element.InvokeJavaRequested -= ElementOnInvokeJavaRequested;
-                }
+                e.OldElement.InvokeJavaRequested -= ElementOnInvokeJavaRequested;
 
                 Control?.RemoveJavascriptInterface("jsBridge");
                 var hybridWebView = e.OldElement;
