@@ -104,6 +104,9 @@ namespace Android
             while ((activity = Snapshot().OfType<T>().FirstOrDefault()) == null && DateTime.UtcNow < end)
                 Thread.Sleep(20);
 
+            // Waits until the activity's OnCreate and OnResume have run.
+            if (activity != null)
+                lock (activity) { }
             return activity;
         }
 
@@ -128,10 +131,13 @@ namespace Android
             activity.Intent = intent;
             activity.Caller = from as Activity;
             activity.RequestCode = requestCode;
-            lock (Started)
-                Started.Add(activity);
-            activity.OnCreate(null);
-            activity.OnResume();
+            lock (activity)
+            {
+                lock (Started)
+                    Started.Add(activity);
+                activity.OnCreate(null);
+                activity.OnResume();
+            }
         }
     }
 
@@ -955,7 +961,8 @@ namespace Android.Webkit
         public Dictionary<string, Java.Lang.Object> JavascriptInterfaces { get; } = new Dictionary<string, Java.Lang.Object>();
         public List<string> Loaded { get; } = new List<string>();
         public string Url { get; private set; }
-        public int CacheClears { get; private set; }
+        /// <summary>The cache is the app's, shared by all its WebViews.</summary>
+        public static int CacheClears { get; private set; }
 
         public void SetWebChromeClient(WebChromeClient client)
         {
