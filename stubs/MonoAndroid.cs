@@ -1025,7 +1025,8 @@ namespace Android.Webkit
         public Dictionary<string, Java.Lang.Object> JavascriptInterfaces { get; } = new Dictionary<string, Java.Lang.Object>();
         public List<string> Loaded { get; } = new List<string>();
         public string Url { get; private set; }
-        public int CacheClears { get; private set; }
+        /// <summary>The cache is the app's, shared by all its WebViews.</summary>
+        public static int CacheClears { get; private set; }
 
         public void SetWebChromeClient(WebChromeClient client)
         {
