@@ -101,7 +101,7 @@ namespace Android
         {
             var end = DateTime.UtcNow + timeout;
             T activity;
-            while ((activity = Snapshot().OfType<T>().FirstOrDefault()) == null && DateTime.UtcNow < end)
+            while ((activity = Snapshot().OfType<T>().FirstOrDefault(a => a.Resumed)) == null && DateTime.UtcNow < end)
                 Thread.Sleep(20);
 
             return activity;
@@ -132,6 +132,7 @@ namespace Android
                 Started.Add(activity);
             activity.OnCreate(null);
             activity.OnResume();
+            activity.Resumed = true;
         }
     }
 
@@ -259,6 +260,7 @@ namespace Android.App
     {
         internal Activity Caller;
         internal int RequestCode = -1;
+        internal volatile bool Resumed;
         Result _resultCode = Result.Canceled;
         Intent _resultData;
 

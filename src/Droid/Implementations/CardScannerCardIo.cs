@@ -21,7 +21,7 @@ namespace SylaFen.Droid.Implementations
 
             MessagingCenter.Subscribe(this, "CardScanned", (ActivityCardScanCardIo activity, Card.IO.CreditCard card) =>
             {
-                MessagingCenter.Unsubscribe<ActivityCardScanCardIo>(this, "CardScanned");
+                MessagingCenter.Unsubscribe<ActivityCardScanCardIo, Card.IO.CreditCard>(this, "CardScanned");
                 CardScanned?.Invoke(this, new Common.Mobile.Application.EventArgsCardScanned()
                 {
                     ScannedCard = new ModelScannedCard()
