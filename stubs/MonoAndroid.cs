@@ -102,7 +102,7 @@ namespace Android
         {
             var end = DateTime.UtcNow + timeout;
             T activity;
-            while ((activity = Snapshot().OfType<T>().FirstOrDefault(a => a.Resumed)) == null && DateTime.UtcNow < end)
+            while ((activity = Snapshot().OfType<T>().FirstOrDefault()) == null && DateTime.UtcNow < end)
                 Thread.Sleep(20);
 
             return activity;
@@ -133,7 +133,6 @@ namespace Android
             lock (Started)
                 Started.Add(activity);
             activity.OnResume();
-            activity.Resumed = true;
         }
     }
 
@@ -261,7 +260,6 @@ namespace Android.App
     {
         internal Activity Caller;
         internal int RequestCode = -1;
-        internal volatile bool Resumed;
         Result _resultCode = Result.Canceled;
         Intent _resultData;
 
