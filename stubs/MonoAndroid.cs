@@ -128,9 +128,9 @@ namespace Android
             activity.Intent = intent;
             activity.Caller = from as Activity;
             activity.RequestCode = requestCode;
+            activity.OnCreate(null);
             lock (Started)
                 Started.Add(activity);
-            activity.OnCreate(null);
             activity.OnResume();
         }
     }
