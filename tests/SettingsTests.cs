@@ -90,13 +90,17 @@ namespace Tests
             Assert.Equal(local.ToUniversalTime(), back);
             Assert.Throws<ArgumentException>(() => s.AddOrUpdateValue("ts", TimeSpan.Zero));
             Assert.Throws<ArgumentException>(() => s.GetValueOrDefault("ts", TimeSpan.Zero));
-            Prefs.Edit().PutLong("oldm", 12).PutLong("oldd", 7).Commit();
-            for (int i = 0; i < 2; i++)
+            foreach (var f in new[] { null, "old" })
             {
-                Assert.Equal(12m, s.GetValueOrDefault("oldm", 0m));
-                Assert.Equal(7.0, s.GetValueOrDefault("oldd", 0.0));
-                Assert.Equal("12", Prefs.GetString("oldm", null));
-                Assert.Equal("7", Prefs.GetString("oldd", null));
+                var p = f == null ? Prefs : Application.Context.GetSharedPreferences(f, FileCreationMode.Private);
+                p.Edit().PutLong("oldm", 12).PutLong("oldd", 7).Commit();
+                for (int i = 0; i < 2; i++)
+                {
+                    Assert.Equal(12m, s.GetValueOrDefault("oldm", 0m, f));
+                    Assert.Equal(7.0, s.GetValueOrDefault("oldd", 0.0, f));
+                    Assert.Equal("12", p.GetString("oldm", null));
+                    Assert.Equal("7", p.GetString("oldd", null));
+                }
             }
         }
     }

@@ -77,7 +77,7 @@ namespace SylaFen.Android.Implementations
             {
                 using (var prefs = GetSharedPreference(fileName))
                 {
-                    return GetValueDefault(prefs, key, defaultValue, encrypted);
+                    return GetValueDefault(prefs, key, defaultValue, encrypted, fileName);
                 }
             }
         }
@@ -223,7 +223,8 @@ namespace SylaFen.Android.Implementations
         private T GetValueDefault<T>(ISharedPreferences sharedPreferences,
                                      string key,
                                      T defaultValue,
-                                     bool encrypted)
+                                     bool encrypted,
+                                     string fileName)
         {
             Type type = typeof(T);
             if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Nullable<>))
@@ -306,7 +307,7 @@ namespace SylaFen.Android.Implementations
                                 Console.WriteLine($"Could not parse old value, will be lost.");
                             }
 
-                            Remove(key);
+                            Remove(key, fileName);
                             didUpgrade = true;
                         }
 
@@ -323,7 +324,7 @@ namespace SylaFen.Android.Implementations
                         {
                             // Rewriting in the string format means the migration runs only once
                             // per key.
-                            AddOrUpdateValue(key, (decimal)value, encrypted: false);
+                            AddOrUpdateValue(key, (decimal)value, fileName, encrypted: false);
                         }
 
                         break;
@@ -358,7 +359,7 @@ namespace SylaFen.Android.Implementations
                                 Console.WriteLine($"Could not parse old value, will be lost.");
                             }
 
-                            Remove(key);
+                            Remove(key, fileName);
                             didUpgrade = true;
                         }
 
@@ -384,7 +385,7 @@ namespace SylaFen.Android.Implementations
 
                         if (didUpgrade)
                         {
-                            AddOrUpdateValue(key, (double?)value, encrypted: false);
+                            AddOrUpdateValue(key, (double?)value, fileName, encrypted: false);
                         }
                         break;
                     case TypeCode.Int32:
