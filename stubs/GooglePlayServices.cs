@@ -91,7 +91,6 @@ namespace Android.Gms.Wallet
     public static class WalletConstants
     {
         public const int EnvironmentProduction = 1;
-        public const int EnvironmentTest = 3;
         public const int TotalPriceStatusFinal = 3;
         public const int PaymentMethodCard = 1;
         public const int PaymentMethodTokenizedCard = 2;

@@ -3,9 +3,5 @@ namespace mParticle.Xamarin
 {
     public class Product
     {
-        public string Name { get; set; }
-        public string Sku { get; set; }
-        public double Price { get; set; }
-        public double Quantity { get; set; }
     }
 }

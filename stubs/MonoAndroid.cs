@@ -264,7 +264,6 @@ namespace Android.App
         Intent _resultData;
 
         public Intent Intent { get; set; }
-        public bool IsFinishing { get; private set; }
         public global::Android.Views.Window Window { get; } = new global::Android.Views.Window();
 
         public virtual void OnCreate(global::Android.OS.Bundle savedInstanceState, global::Android.OS.PersistableBundle persistentState)
@@ -295,7 +294,6 @@ namespace Android.App
         /// <summary>Hands the result to the activity that started this one for a result.</summary>
         public void Finish()
         {
-            IsFinishing = true;
             if (Caller != null && RequestCode >= 0)
                 Caller.OnActivityResult(RequestCode, _resultCode, _resultData);
         }
@@ -751,8 +749,6 @@ namespace Android.Graphics
         public static Color Transparent => new Color(0);
 
         public static implicit operator int(Color color) => color._argb;
-
-        public int ToArgb() => _argb;
     }
 
     public class Matrix : Java.Lang.Object
@@ -917,14 +913,9 @@ namespace Android.Views
         {
         }
 
-        public List<View> Children { get; } = new List<View>();
         public bool DisallowIntercept { get; private set; }
 
-        public void AddView(View child)
-        {
-            Children.Add(child);
-            child.Parent = this;
-        }
+        public void AddView(View child) => child.Parent = this;
 
         public void RequestDisallowInterceptTouchEvent(bool disallowIntercept) => DisallowIntercept = disallowIntercept;
     }
