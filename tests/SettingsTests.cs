@@ -59,6 +59,21 @@ namespace Tests
         }
 
         [Fact]
+        public void ExponentDoublesNullableGuidsAndNeverWrittenKeysReadBack()
+        {
+            var s = S;
+            var g = Guid.NewGuid();
+            s.AddOrUpdateValue("tiny", 0.00001);
+            s.AddOrUpdateValue("big", 1e20);
+            s.AddOrUpdateValue("device", g);
+            s.AddOrUpdateValue("encDevice", g, true);
+            Assert.Equal((1e-5, 1e20), (s.GetValueOrDefault("tiny", 0.0), s.GetValueOrDefault("big", 0.0)));
+            Assert.Equal((g, g), (s.GetValueOrDefault<Guid?>("device", null), s.GetValueOrDefault<Guid?>("encDevice", null, true)));
+            Assert.Equal(("fallback", 5), (s.GetValueOrDefault("noSecret", "fallback", true), s.GetValueOrDefault("noCount", 5, true)));
+            Assert.Equal(((int?)null, (decimal?)null, g), (s.GetValueOrDefault<int?>("noPin", null), s.GetValueOrDefault<decimal?>("noPin", null), s.GetValueOrDefault("noId", g)));
+        }
+
+        [Fact]
         public void RemoveClearAndContainsActOnTheFileNamed()
         {
             var s = S;
@@ -89,6 +104,7 @@ namespace Tests
             Assert.Equal(DateTimeKind.Utc, back.Kind);
             Assert.Equal(local.ToUniversalTime(), back);
             Assert.Throws<ArgumentException>(() => s.AddOrUpdateValue("ts", TimeSpan.Zero));
+            s.AddOrUpdateValue("ts", "0");
             Assert.Throws<ArgumentException>(() => s.GetValueOrDefault("ts", TimeSpan.Zero));
             foreach (var f in new[] { null, "old" })
             {

@@ -234,6 +234,10 @@ namespace SylaFen.Android.Implementations
             TypeCode typeCode = Type.GetTypeCode(type);
             bool didUpgrade = false;
 
+            // A key that was never written gives defaultValue, whatever the type.
+            if (!sharedPreferences.Contains(key))
+                return defaultValue;
+
             // Encrypted values are always strings and are parsed here with the current culture.
             if (encrypted)
             {
@@ -266,9 +270,8 @@ namespace SylaFen.Android.Implementations
                         value = Convert.ToDateTime(decryptedString);
                         break;
                     default:
-                        // The Guid check looks at defaultValue, not T. For Guid? a null default
-                        // therefore throws, and text that does not parse gives Guid.Empty.
-                        if (defaultValue is Guid)
+                        // Text that does not parse gives Guid.Empty.
+                        if (type == typeof(Guid))
                         {
                             Guid.TryParse(decryptedString, out Guid guid);
                             value = guid;
@@ -372,10 +375,10 @@ namespace SylaFen.Android.Implementations
                         else
                         {
                             var parsed = 0.0;
-                            // NumberStyles.Number allows no exponent. The E-notation text of
-                            // double.MaxValue would fail to parse, so it is matched by its text.
-                            // Any other string that fails to parse becomes double.MinValue.
-                            if (!Double.TryParse(savedDoubleString, System.Globalization.NumberStyles.Number, CultureInfo.InvariantCulture, out parsed))
+                            // NumberStyles.Float accepts the E-notation that the writer uses for
+                            // small and large values. A string that fails to parse becomes
+                            // double.MinValue.
+                            if (!Double.TryParse(savedDoubleString, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out parsed))
                             {
                                 var doubleStringMaxValue = Convert.ToString(double.MaxValue, CultureInfo.InvariantCulture);
                                 parsed = savedDoubleString.Equals(doubleStringMaxValue) ? double.MaxValue : double.MinValue;
@@ -408,9 +411,9 @@ namespace SylaFen.Android.Implementations
                         }
                         break;
                     default:
-                        if (defaultValue is Guid)
+                        if (type == typeof(Guid))
                         {
-                            // A missing key or text that does not parse both give Guid.Empty.
+                            // Text that does not parse gives Guid.Empty.
                             Guid.TryParse(sharedPreferences.GetString(key, Guid.Empty.ToString()), out Guid guid);
                             value = guid;
                         }
