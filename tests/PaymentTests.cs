@@ -2,14 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using AlveNor;
 using Android.Gms.Wallet;
 using Card.IO;
 using Common.Mobile.Application;
 using SylaFen.Abstractions;
+using SylaFen.Controls;
+using SylaFen.Models;
 using SylaFen.Models.AAAA.Location;
 using SylaFen.Models.AAAA.Order;
+using SylaFen.Services;
 using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
 using Xunit;
 using Scanned = SylaFen.Models.AAAA.Payment.ModelScannedCard;
 
@@ -17,8 +20,13 @@ namespace Tests
 {
     public class PaymentTests
     {
-        // Taps Google Pay; the wallet sent, or null if none within wait ms.
-        static DigitalWallet Pay(string gateway, int wait)
+        // The shared app's current order.
+        internal static void Order(decimal total, string gateway) =>
+            App.Resolve<IStorageService>().OrderData = new ModelOrderData { Total = total, CurrentMerchantLocation = new ModelMerchantLocation
+            { DigitalWalletProfile = new DigitalWalletProfile { Settings = new DigitalWalletSettings { Gateway = gateway, GatewayMerchantId = "acct_9KQ2" } } } };
+
+        // Taps Google Pay on the web page for an order; the wallet sent, or null if none within wait ms.
+        static DigitalWallet Pay(decimal total, string gateway, int wait)
         {
             DigitalWallet sent = null;
             var got = new ManualResetEventSlim();
@@ -26,10 +34,10 @@ namespace Tests
             MessagingCenter.Subscribe<object, DigitalWallet>(me, "CONFIRME_GOOGLEPAY", (s, dw) => { sent = dw; got.Set(); });
             try
             {
-                Assert.NotNull(App.Main);
-                GooglePayActivity.Amount = "12.50";
-                GooglePayActivity.LocationConfig = new DigitalWalletProfile { Settings = new DigitalWalletSettings { Gateway = gateway, GatewayMerchantId = "m-42" } };
-                MessagingCenter.Send<object, string>(new object(), "TOUCH_GOOGLEPAY", "https://pay");
+                Order(total, gateway);
+                var page = new HybridWebView();
+                Platform.CreateRendererWithContext(page, App.Main);
+                page.Source = "https://pay.google.com/gp/p/ui/pay?ng=true&returnUrl=r";
                 got.Wait(wait);
                 return sent;
             }
@@ -45,13 +53,13 @@ namespace Tests
             PaymentSheet.Card = new CardInfo("VISA", "1234");
             try
             {
-                var dw = Pay("stripe", 5000);
+                var dw = Pay(23.75m, "stripe", 5000);
                 var r = PaymentSheet.LastRequest;
-                Assert.Equal(("12.50", "USD"), (r.Transaction.TotalPrice, r.Transaction.CurrencyCode));
-                Assert.Equal(("stripe", "m-42"), (r.Tokenization.Parameters["gateway"], r.Tokenization.Parameters["gatewayMerchantId"]));
+                Assert.Equal(("23.75", "USD"), (r.Transaction.TotalPrice, r.Transaction.CurrencyCode));
                 Assert.Equal(new[] { 1, 2, 3, 4, 5, 6, 1000 }, r.CardNetworks.OrderBy(n => n));
                 Assert.Equal(("GoogleNative", "VISA", "1234"), (dw.DigitalWalletType, dw.CardNetwork, dw.Last4));
-                Assert.Contains("\"gatewayMerchantId\":\"m-42\",\"totalPrice\":\"12.50\"", dw.Token);
+                Assert.StartsWith("{\"gateway\":\"stripe\",\"gatewayMerchantId\":\"acct_9KQ2\",\"totalPrice\":\"23.75\"", dw.Token);
+                Assert.Contains("\"totalPrice\":\"8.40\"", Pay(8.4m, "stripe", 5000).Token);
             }
             finally
             {
@@ -63,7 +71,7 @@ namespace Tests
         public void GooglePayUnpaidSendsNothingAndARefusedRequestToastsItsStatus()
         {
             var before = PaymentSheet.LastRequest;
-            Assert.Null(Pay("stripe", 600));
+            Assert.Null(Pay(1m, "stripe", 600));
             Assert.NotSame(before, PaymentSheet.LastRequest);
 
             PaymentSheet.Card = new CardInfo("VISA", "1234");
@@ -71,7 +79,7 @@ namespace Tests
                 Android.Device.Toasts.Clear();
             try
             {
-                Assert.Null(Pay("", 600));
+                Assert.Null(Pay(1m, "", 600));
                 for (var i = 0; i < 100 && Android.Device.Toasts.Count == 0; i++)
                     Thread.Sleep(20);
                 Assert.Equal(new[] { "Tokenization parameters gateway and gatewayMerchantId are required." }, Android.Device.Toasts);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using AlveNor;
 using TextAlignment = Android.Views.TextAlignment;
 using MotionEvent = Android.Views.MotionEvent;
 using ViewGroup = Android.Views.ViewGroup;
@@ -10,7 +9,6 @@ using SylaFen.Android;
 using SylaFen.Android.Classes;
 using SylaFen.Android.Renderers;
 using SylaFen.Controls;
-using SylaFen.Models.AAAA.Location;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 using Xamarin.Forms.Platform.Android;
@@ -63,9 +61,7 @@ namespace Tests
         {
             var sent = new List<string>();
             var me = new object();
-            var (amount, config) = (GooglePayActivity.Amount, GooglePayActivity.LocationConfig);
-            GooglePayActivity.Amount = "1.00";
-            GooglePayActivity.LocationConfig = new DigitalWalletProfile { Settings = new DigitalWalletSettings { Gateway = "g", GatewayMerchantId = "m" } };
+            PaymentTests.Order(1m, "g");
             MessagingCenter.Subscribe<object, string>(me, "TOUCH_GOOGLEPAY", (s, url) => sent.Add("G " + url));
             MessagingCenter.Subscribe<object, string>(me, "CNON", (s, url) => sent.Add("C " + url));
             try
@@ -80,9 +76,7 @@ namespace Tests
             finally
             {
                 MessagingCenter.Unsubscribe<object, string>(me, "TOUCH_GOOGLEPAY");
-                MessagingCenter.Unsubscribe<object, string>(me, "CNON");
-                (GooglePayActivity.Amount, GooglePayActivity.LocationConfig) = (amount, config);
-            }
+                MessagingCenter.Unsubscribe<object, string>(me, "CNON");            }
         }
 
         [Fact]

@@ -11,6 +11,7 @@ using SylaFen.Android.Services;
 using SylaFen.Droid.Implementations;
 using SylaFen.Services;
 using SylaFen.Services.Interfaces;
+using System.Globalization;
 using Xamarin.CommunityToolkit.Initializer;
 using Xamarin.Forms;
 
@@ -46,7 +47,13 @@ namespace SylaFen.Android
             container.Register<IFirebaseLogger>(new AndroidFirebaseService(this));
             container.Register<IUpdateService>(new DroidUpdateService(this));
 
-            MessagingCenter.Subscribe<object, string>(this, "TOUCH_GOOGLEPAY", (sender, url) => StartActivity(new Intent(this, typeof(GooglePayActivity))));
+            MessagingCenter.Subscribe<object, string>(this, "TOUCH_GOOGLEPAY", (sender, url) =>
+            {
+                var order = container.Resolve<IStorageService>().OrderData;
+                GooglePayActivity.Amount = order.Total.ToString("0.00", CultureInfo.InvariantCulture);
+                GooglePayActivity.LocationConfig = order.CurrentMerchantLocation.DigitalWalletProfile;
+                StartActivity(new Intent(this, typeof(GooglePayActivity)));
+            });
         }
     }
 }

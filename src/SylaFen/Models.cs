@@ -4,12 +4,14 @@ namespace SylaFen.Models
 
     public class ModelOrderData
     {
+        public decimal Total { get; set; }
         public ModelMerchantLocation CurrentMerchantLocation { get; set; }
     }
 
     public class ModelMerchantLocation
     {
         public ModelLocationData LocationData { get; set; }
+        public AAAA.Location.DigitalWalletProfile DigitalWalletProfile { get; set; }
     }
 
     public class ModelLocationData
