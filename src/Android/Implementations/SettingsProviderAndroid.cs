@@ -380,8 +380,7 @@ namespace SylaFen.Android.Implementations
                             // double.MinValue.
                             if (!Double.TryParse(savedDoubleString, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out parsed))
                             {
-                                var doubleStringMaxValue = Convert.ToString(double.MaxValue, CultureInfo.InvariantCulture);
-                                parsed = savedDoubleString.Equals(doubleStringMaxValue) ? double.MaxValue : double.MinValue;
+                                parsed = double.MinValue;
                             }
                             value = parsed;
                         }
@@ -398,17 +397,10 @@ namespace SylaFen.Android.Implementations
                         value = sharedPreferences.GetFloat(key, Convert.ToSingle(defaultValue, CultureInfo.InvariantCulture));
                         break;
                     case TypeCode.DateTime:
-                        // A missing key returns defaultValue directly. Non-negative ticks come
-                        // back with unspecified kind, and negative ticks come back as UTC.
-                        if (sharedPreferences.Contains(key))
-                        {
-                            var ticks = sharedPreferences.GetLong(key, 0);
-                            value = ticks >= 0 ? new DateTime(ticks) : new DateTime(-ticks, DateTimeKind.Utc);
-                        }
-                        else
-                        {
-                            return defaultValue;
-                        }
+                        // Non-negative ticks come back with unspecified kind, and negative ticks
+                        // come back as UTC.
+                        var ticks = sharedPreferences.GetLong(key, 0);
+                        value = ticks >= 0 ? new DateTime(ticks) : new DateTime(-ticks, DateTimeKind.Utc);
                         break;
                     default:
                         if (type == typeof(Guid))
