@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Android.Gms.Wallet;
 using Card.IO;
@@ -114,6 +115,10 @@ namespace Tests
             }
         }
 
+        // Subscriptions held by the messaging center: a scan that has ended leaves none behind.
+        static int Subscriptions() => ((System.Collections.IDictionary)typeof(MessagingCenter).GetField("_subscriptions", BindingFlags.NonPublic | BindingFlags.Instance)
+            .GetValue(MessagingCenter.Instance)).Values.Cast<System.Collections.ICollection>().Sum(l => l.Count);
+
         static CreditCard Card(CardType type) =>
             new CreditCard { CardholderName = "Ann Lee", CardNumber = "4111111111111111", PostalCode = "94016", ExpiryMonth = 7, ExpiryYear = 2031, CardType = type };
 
@@ -128,12 +133,15 @@ namespace Tests
         [Fact]
         public void ScansInARowRaiseOneEventEachWithTheTypeMappedAndNoCardCancels()
         {
+            Assert.NotNull(App.Main);
+            var held = Subscriptions();
             var types = new[] { CardType.Amex, CardType.Visa, CardType.Mastercard, CardType.Discover, CardType.Jcb, CardType.Unrecognized, CardType.Ambiguous };
             var mapped = types.Select(t => ((Scanned)Assert.Single(Scan(Card(t)))).CardType);
             Assert.Equal("AmericanExpress Visa Mastercard Discover None None None", string.Join(" ", mapped));
             Assert.Equal("canceled", Assert.Single(Scan(null)));
             Assert.Equal("canceled", Assert.Single(Scan(null)));
             Assert.Single(Scan(Card(CardType.Visa)));
+            Assert.Equal(held, Subscriptions());
         }
     }
 }

@@ -22,6 +22,7 @@ namespace SylaFen.Droid.Implementations
             MessagingCenter.Subscribe(this, "CardScanned", (ActivityCardScanCardIo activity, Card.IO.CreditCard card) =>
             {
                 MessagingCenter.Unsubscribe<ActivityCardScanCardIo, Card.IO.CreditCard>(this, "CardScanned");
+                MessagingCenter.Unsubscribe<ActivityCardScanCardIo>(this, "CardCanceled");
                 CardScanned?.Invoke(this, new Common.Mobile.Application.EventArgsCardScanned()
                 {
                     ScannedCard = new ModelScannedCard()
@@ -39,6 +40,7 @@ namespace SylaFen.Droid.Implementations
             MessagingCenter.Subscribe(this, "CardCanceled", (ActivityCardScanCardIo io) =>
             {
                 MessagingCenter.Unsubscribe<ActivityCardScanCardIo>(this, "CardCanceled");
+                MessagingCenter.Unsubscribe<ActivityCardScanCardIo, Card.IO.CreditCard>(this, "CardScanned");
                 Canceled?.Invoke(this, EventArgs.Empty);
             }, null);
 
