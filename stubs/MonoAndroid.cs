@@ -773,8 +773,10 @@ namespace Android.Graphics
 
         public int Width { get; }
         public int Height { get; }
-        /// <summary>ARGB, row by row.</summary>
-        internal int[] Pixels { get; }
+        /// <summary>ARGB, row by row; null once recycled.</summary>
+        internal int[] Pixels { get; private set; }
+
+        public void Recycle() => Pixels = null;
 
         /// <summary>Nearest neighbour, filter or not.</summary>
         public static Bitmap CreateScaledBitmap(Bitmap src, int dstWidth, int dstHeight, bool filter)

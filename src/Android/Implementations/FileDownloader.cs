@@ -25,9 +25,10 @@ namespace SylaFen.Android.Implementations
             } else
             {
                 byte[] result = null;
+                using var webClient = new WebClient();
 
                 // Below API 24 a failed download returns null instead of throwing.
-                await new WebClient()
+                await webClient
                 .DownloadDataTaskAsync(new Uri(url))
                 .ContinueWith((Task<byte[]> data) =>
                 {

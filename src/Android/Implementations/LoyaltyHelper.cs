@@ -60,11 +60,14 @@ namespace SylaFen.Android.Implementations
                 matrix.PostRotate(-90);
                 var rotatedBitmap = Bitmap.CreateBitmap(bitmapScaled, 0, 0, bitmapScaled.Width, bitmapScaled.Height, matrix, true);
                 rotatedBitmap.Compress(Bitmap.CompressFormat.Png, 100, ms);
+                rotatedBitmap.Recycle();
             }
             else
             {
                 bitmapScaled.Compress(Bitmap.CompressFormat.Png, 100, ms);
             }
+            bitmapScaled.Recycle();
+            bitmap.Recycle();
 
             //Stream position very important
             ms.Position = 0;

@@ -56,6 +56,7 @@ namespace SylaFen.Android.Renderers
             if(e.OldElement != null)
             {
                 e.OldElement.InvokeJavaRequested -= ElementOnInvokeJavaRequested;
+                e.OldElement.ReloadPageRequest -= bp;
 
                 Control?.RemoveJavascriptInterface("jsBridge");
                 var hybridWebView = e.OldElement;
@@ -64,10 +65,7 @@ namespace SylaFen.Android.Renderers
 
             if (e.NewElement != null && Element != null && Control != null)
             {
-                Element.ReloadPageRequest += (sender, args) =>
-                {
-                    Control?.Reload();
-                };
+                Element.ReloadPageRequest += bp;
 
                 Element.InvokeJavaRequested += ElementOnInvokeJavaRequested;
 
