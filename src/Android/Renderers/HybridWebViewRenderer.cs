@@ -56,16 +56,15 @@ namespace SylaFen.Android.Renderers
             if(e.OldElement != null)
             {
                 e.OldElement.InvokeJavaRequested -= ElementOnInvokeJavaRequested;
-                e.OldElement.ReloadPageRequest -= bp;
+                e.OldElement.ReloadPageRequest -= ElementOnReloadPageRequest;
 
                 Control?.RemoveJavascriptInterface("jsBridge");
-                var hybridWebView = e.OldElement;
-                hybridWebView.Cleanup();
+                e.OldElement.Cleanup();
             }
 
             if (e.NewElement != null && Element != null && Control != null)
             {
-                Element.ReloadPageRequest += bp;
+                Element.ReloadPageRequest += ElementOnReloadPageRequest;
 
                 Element.InvokeJavaRequested += ElementOnInvokeJavaRequested;
 
@@ -137,7 +136,7 @@ namespace SylaFen.Android.Renderers
             return base.DispatchTouchEvent(e);
         }
 
-        void bp(object sender, System.EventArgs args)
+        void ElementOnReloadPageRequest(object sender, System.EventArgs args)
         {
             Control?.Reload();
         }
