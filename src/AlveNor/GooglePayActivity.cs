@@ -57,14 +57,14 @@ namespace AlveNor
                 .SetShippingAddressRequired(false)
                 .SetTransactionInfo(transactionInfo);
 
-            var paymentdata = paymentDataRequestBuilder.AddAllowedPaymentMethods(new List<Java.Lang.Integer>() {
+            paymentDataRequestBuilder.AddAllowedPaymentMethods(new List<Java.Lang.Integer>() {
         (Java.Lang.Integer)WalletConstants.PaymentMethodCard,
         (Java.Lang.Integer)WalletConstants.PaymentMethodTokenizedCard
                 });
 
-            var cardRequirements = CardRequirements.NewBuilder();
+            var cardRequirementsBuilder = CardRequirements.NewBuilder();
 
-            var cardRequirementsBuilder = cardRequirements.AddAllowedCardNetworks(new List<Java.Lang.Integer>() {
+            var cardRequirements = cardRequirementsBuilder.AddAllowedCardNetworks(new List<Java.Lang.Integer>() {
              (Java.Lang.Integer)WalletConstants.CardNetworkVisa,
         (Java.Lang.Integer)WalletConstants.CardNetworkAmex,
         (Java.Lang.Integer)WalletConstants.CardNetworkInterac,
@@ -77,11 +77,10 @@ namespace AlveNor
 
 
 
-            PaymentDataRequest dr = paymentdata
+            return paymentDataRequestBuilder
                 .SetPaymentMethodTokenizationParameters(paymentMethodTokenizationParameters)
-                .SetCardRequirements(cardRequirementsBuilder)
+                .SetCardRequirements(cardRequirements)
                 .SetUiRequired(true).Build();
-            return dr;
         }
 
 
@@ -114,7 +113,7 @@ namespace AlveNor
                     case (int)Result.Canceled:
                         HandlePaymentCancelled();
                         break;
-                    case 1: // AutoResolveHelper.RESULT_ERROR
+                    case AutoResolveHelper.ResultError:
                         Statuses status = AutoResolveHelper.GetStatusFromIntent(data);
                         ShowToast(status?.StatusMessage ?? "status message is empty");
 
