@@ -34,9 +34,9 @@ namespace SylaFen.Android.Implementations
 
         public BioMetricSecurityAndroid(string key) : this(FreshIOC.Container.Resolve<IUserDialogs>(), key) { }
 
-        public BioMetricSecurityAndroid(IUserDialogs userUserDialogs, string keyName)
+        public BioMetricSecurityAndroid(IUserDialogs userDialogs, string keyName)
         {
-            _userDialogs = userUserDialogs;
+            _userDialogs = userDialogs;
             _keyName = keyName;
         }
 
@@ -89,12 +89,9 @@ namespace SylaFen.Android.Implementations
         /// <param name="biometricType">Biometric type.</param>
         public async Task<bool> AuthenticateBiometrics(BiometricType biometricType = BiometricType.Fingerprint)
         {
-            bool success;
-
             if (biometricType == BiometricType.Fingerprint)
             {
-                success = await AuthenticateUsingFingerprint();
-                return success;
+                return await AuthenticateUsingFingerprint();
             }
 
             return false;

@@ -19,8 +19,7 @@ namespace SylaFen.Android.Implementations
             {
                 using (var client = new HttpClient()) { 
 
-                var data = await client.GetByteArrayAsync(url);
-                return data;
+                return await client.GetByteArrayAsync(url);
                 }
             } else
             {

@@ -45,7 +45,7 @@ namespace SylaFen.Android.Implementations
         {
             get
             {
-                WifiManager manager = (WifiManager)_appContext.GetSystemService("wifi");
+                WifiManager manager = (WifiManager)_appContext.GetSystemService(Context.WifiService);
                 // Gives an empty string when the wifi service is unavailable.
                 return manager?.ConnectionInfo.SSID ?? "";
             }

@@ -13,10 +13,9 @@ namespace SylaFen.Android.Services
         public DateTime GetLocalTimeNow()
         {
             var time = DateTime.Now;
-            var time2 = new DateTime(time.Year,time.Month,time.Day,time.Hour,time.Minute,0,DateTimeKind.Local);
-            var universaltime = time2.ToUniversalTime();
-            var sdkInt = Build.VERSION.SdkInt;
-            if ((int)sdkInt > 33)
+            var timeToTheMinute = new DateTime(time.Year,time.Month,time.Day,time.Hour,time.Minute,0,DateTimeKind.Local);
+            var universaltime = timeToTheMinute.ToUniversalTime();
+            if ((int)Build.VERSION.SdkInt > 33)
             {
                 universaltime =  NodaTime.SystemClock.Instance.GetCurrentInstant().ToDateTimeUtc();
             }

@@ -72,13 +72,11 @@ namespace SylaFen.Android.Services
                 PackageInfo pInfo = _context.PackageManager.GetPackageInfo(_context.PackageName, 0);
                 if ((int)Build.VERSION.SdkInt < 28)
                 {
-                    var version = pInfo.VersionCode;
-                    return version.ToString();
+                    return pInfo.VersionCode.ToString();
                 }
                 else
                 {
-                    var version = pInfo.LongVersionCode;
-                    return version.ToString();
+                    return pInfo.LongVersionCode.ToString();
                 }
                 
             }
